@@ -32,7 +32,7 @@ namespace ObreLor
         {
             m_enumErrorCode = EnumErrorCode.DPS_SUCCESS;
             // A PanoramaException made this way starts with the success text. ThrowException then
-            // sets Code or calls SetException to replace it.
+            // calls SetException to replace it.
             m_strErrorString = (string)m_hashError[m_enumErrorCode];
             m_strStackTrace = "";
         }
@@ -190,9 +190,9 @@ namespace ObreLor
          */
         internal static void ThrowException(EnumErrorCode ec)
         {
-            PanoramaException panoramaExp = new PanoramaException();
-            // Setting Code also looks up the matching message. An unmapped code keeps the current
-            // text if it has one, and otherwise falls back to "Unknown error.".
+            // The exception starts with no text, so setting Code looks up the matching message and
+            // an unmapped code falls back to "Unknown error.".
+            PanoramaException panoramaExp = new PanoramaException(ec, null);
             panoramaExp.Code = ec;
 
             throw panoramaExp;
@@ -238,8 +238,8 @@ namespace ObreLor
                 }
                 else
                 {
-                    // After construction the message is already "Successful.", so this fallback
-                    // applies only when the text was cleared or null.
+                    // The fallback applies when the text is null or empty, as it is for an
+                    // exception made by ThrowException(EnumErrorCode).
                     if (m_strErrorString == null || m_strErrorString.Length == 0)
                     {
                         m_strErrorString = (string)m_hashError[EnumErrorCode.DPSERR_UNKNOWN];

@@ -15,12 +15,16 @@ namespace ObreLor
 
         /// <summary>
         /// The order matters here: the DLL must be loaded before CreateInstance, because every
-        /// later call on mStitcher relies on the native instance made here.
+        /// later call on mStitcher relies on the native instance made here. The finalizer is
+        /// registered only once the DLL is loaded, so a constructor that fails to load it leaves
+        /// no finalizer to call into the missing engine.
         /// </summary>
         public PanoramaStitcher()
         {
             mStitcher = new DMStitcher();
+            GC.SuppressFinalize(this);
             mStitcher.LoadPanoramaDll();
+            GC.ReRegisterForFinalize(this);
             mStitcher.CreateInstance();
         }
 
