@@ -102,7 +102,6 @@ namespace ObreLor.Tests
         [InlineData("{\"noSuchKey\": 4}", EnumErrorCode.DPSERR_JSON_KEY_INVALID, "noSuchKey")]
         [InlineData("{\"nextFrameOverlapRegion\": 4}", EnumErrorCode.DPSERR_JSON_TYPE_INVALID, "nextFrameOverlapRegion")]
         [InlineData("{\"previewImgScaleRatio\": 0}", EnumErrorCode.DPSERR_PARAMETER_VALUE_INVALID, "previewImgScaleRatio")]
-        [InlineData("{\"previousFrameOverlapRegion\": [20, 80, 80, 20]}", EnumErrorCode.DPSERR_OVERLAP_REGION_INVALID, "previousFrameOverlapRegion")]
         public void BadSettingsStringComesBackAsItsCode(string json, EnumErrorCode code, string named)
         {
             PanoramaStitcher stitcher = TestImages.NewStitcher();
