@@ -166,7 +166,7 @@ typedef struct
     int width;
     int height;
     int stride;
-    int format;
+    int bytesPerPixel;
     int interrupted;
     int appended;
     int placed;
@@ -212,6 +212,14 @@ static void set_defaults(RuntimeSettings *s)
     s->previewImgCoverage = 1;
 }
 
+static void free_code_strings(BarcodeInfo *code)
+{
+    free(code->barcodeFormatString);
+    free(code->barcodeFormatString_2);
+    free(code->barcodeText);
+    free(code->barcodeBytes);
+}
+
 static void clear_runs(Instance *inst)
 {
     for (int r = 0; r < inst->runCount; r++)
@@ -224,10 +232,7 @@ static void clear_runs(Instance *inst)
         }
         for (int c = 0; c < run->codeCount; c++)
         {
-            free(run->codes[c].barcodeFormatString);
-            free(run->codes[c].barcodeFormatString_2);
-            free(run->codes[c].barcodeText);
-            free(run->codes[c].barcodeBytes);
+            free_code_strings(&run->codes[c]);
         }
         free(run->frames);
         free(run->codes);
@@ -550,6 +555,8 @@ static const struct
     { ZBAR_PDF417, 0x02000000, "PDF417" },
 };
 
+#define FORMAT_COUNT ((int)(sizeof(s_formats) / sizeof(s_formats[0])))
+
 /* Reads the frame's barcodes of the asked formats into its run, corners in the run's coordinates. */
 static void read_barcodes(Instance *inst, Run *run, const Frame *frame)
 {
@@ -564,7 +571,7 @@ static void read_barcodes(Instance *inst, Run *run, const Frame *frame)
     }
     scanner = zbar_image_scanner_create();
     zbar_image_scanner_set_config(scanner, ZBAR_NONE, ZBAR_CFG_ENABLE, 0);
-    for (int f = 0; f < (int)(sizeof(s_formats) / sizeof(s_formats[0])); f++)
+    for (int f = 0; f < FORMAT_COUNT; f++)
     {
         if (s_formats[f].format & s->barcodeFormatIds)
         {
@@ -579,17 +586,16 @@ static void read_barcodes(Instance *inst, Run *run, const Frame *frame)
     for (symbol = zbar_image_first_symbol(image); symbol != NULL; symbol = zbar_symbol_next(symbol))
     {
         int f = 0;
-        int n = (int)sizeof(s_formats) / (int)sizeof(s_formats[0]);
         int length = (int)zbar_symbol_get_data_length(symbol);
         const char *data = zbar_symbol_get_data(symbol);
         int left = 1 << 30, right = -(1 << 30), top = 1 << 30, bottom = -(1 << 30);
         BarcodeInfo *code;
 
-        while (f < n && s_formats[f].type != zbar_symbol_get_type(symbol))
+        while (f < FORMAT_COUNT && s_formats[f].type != zbar_symbol_get_type(symbol))
         {
             f++;
         }
-        if (f == n || (s_formats[f].format & s->barcodeFormatIds) == 0)
+        if (f == FORMAT_COUNT || (s_formats[f].format & s->barcodeFormatIds) == 0)
         {
             continue;
         }
@@ -652,10 +658,7 @@ static void free_result(PanoramaResult *result)
         BarcodeInfo *code = result->barcodes[i];
         if (code != NULL)
         {
-            free(code->barcodeFormatString);
-            free(code->barcodeFormatString_2);
-            free(code->barcodeText);
-            free(code->barcodeBytes);
+            free_code_strings(code);
             free(code);
         }
     }
@@ -976,7 +979,7 @@ int DPS_StartPanoramaStitchingByBuffer(Instance *inst, int width, int height, in
         inst->width = width;
         inst->height = height;
         inst->stride = stride;
-        inst->format = format;
+        inst->bytesPerPixel = bytes;
     }
     return code;
 }
@@ -1033,19 +1036,12 @@ static double difference(const Instance *inst, const Frame *a, const Frame *b, i
 /* Places a frame whose pixels have been taken: beside the frame before it, or in a new run. */
 static void place_frame(Instance *inst, Frame *frame, int isVistaImg)
 {
-    int index = inst->appended++;
     Run *run = inst->runCount > 0 ? &inst->runs[inst->runCount - 1] : NULL;
     int overlaps = 0;
 
-    frame->index = index;
+    frame->index = inst->appended++;
     frame->x = 0;
-    if (inst->interrupted)
-    {
-        free(frame->bgr);
-        free(frame->grey);
-        frame = NULL;
-    }
-    else if (run != NULL)
+    if (!inst->interrupted && run != NULL)
     {
         const Frame *before = &run->frames[run->frameCount - 1];
         int w = inst->width;
@@ -1070,16 +1066,18 @@ static void place_frame(Instance *inst, Frame *frame, int isVistaImg)
         else if (!inst->settings.ifAllowImgSegmentation)
         {
             inst->interrupted = 1;
-            free(frame->bgr);
-            free(frame->grey);
-            frame = NULL;
             if (inst->errorCallback != NULL)
             {
                 inst->errorCallback(DPSERR_STITCH_ALREADY_INTERRUPTTED, inst->errorUser);
             }
         }
     }
-    if (frame != NULL)
+    if (inst->interrupted)
+    {
+        free(frame->bgr);
+        free(frame->grey);
+    }
+    else
     {
         if (!overlaps)
         {
@@ -1183,8 +1181,7 @@ int DPS_AppendNewFrameByBuffer(Instance *inst, const unsigned char *buffer, int 
     {
         return DPSERR_PANORAMA_STARTED_BY_FILE;
     }
-    take_pixels(inst, &frame, buffer, inst->stride,
-        inst->format == IPF_GRAYSCALED ? 1 : inst->format == IPF_RGB_888 ? 3 : 4, 0);
+    take_pixels(inst, &frame, buffer, inst->stride, inst->bytesPerPixel, 0);
     place_frame(inst, &frame, isVistaImg);
     return DPS_SUCCESS;
 }

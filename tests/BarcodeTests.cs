@@ -18,7 +18,7 @@ namespace ObreLor.Tests
         public void QrCodeIsReadAsAsked(EnumBarcodeFormat formats, int leaveOutDuplicates, int count)
         {
             Bitmap picture = TestImages.Textured(400, 160, 3);
-            Bitmap code = new Bitmap(Path.Combine(Path.GetDirectoryName(typeof(TestImages).Assembly.Location), "data", "qr.png"));
+            Bitmap code = new Bitmap(Path.Combine(TestImages.Binaries, "data", "qr.png"));
             for (int y = 0; y < code.Height; y++)
             {
                 for (int x = 0; x < code.Width; x++)

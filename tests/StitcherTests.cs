@@ -34,13 +34,12 @@ namespace ObreLor.Tests
         [Fact]
         public void MissingEngineFailsTheConstructorAndTheProcessLivesOn()
         {
-            string binaries = Path.GetDirectoryName(typeof(TestImages).Assembly.Location);
             string source = "class Probe { static void Make() { try { new ObreLor.PanoramaStitcher(); }"
                 + " catch (System.Exception e) { System.Console.WriteLine(e.Message); } }"
                 + " static void Main() { Make(); System.GC.Collect(); System.GC.WaitForPendingFinalizers(); } }";
-            CompilerParameters options = new CompilerParameters(new string[] { Path.Combine(binaries, "ObreLor.dll") });
+            CompilerParameters options = new CompilerParameters(new string[] { Path.Combine(TestImages.Binaries, "ObreLor.dll") });
             options.GenerateExecutable = true;
-            options.OutputAssembly = Path.Combine(binaries, "Probe.exe");
+            options.OutputAssembly = Path.Combine(TestImages.Binaries, "Probe.exe");
             Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(options, source).Errors);
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + options.OutputAssembly + "\"");

@@ -18,12 +18,17 @@ namespace ObreLor.Tests
     internal static class TestImages
     {
         /// <summary>
+        /// The folder of the test binaries, where ObreLorx64.dll and the test data lie.
+        /// </summary>
+        public static readonly string Binaries = Path.GetDirectoryName(typeof(TestImages).Assembly.Location);
+
+        /// <summary>
         /// The engine is loaded from the current directory, so it is set to the folder of the
-        /// test binaries, where ObreLorx64.dll lies.
+        /// test binaries.
         /// </summary>
         public static PanoramaStitcher NewStitcher()
         {
-            Environment.CurrentDirectory = Path.GetDirectoryName(typeof(TestImages).Assembly.Location);
+            Environment.CurrentDirectory = Binaries;
             return new PanoramaStitcher();
         }
 
