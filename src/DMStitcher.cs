@@ -227,6 +227,32 @@ namespace ObreLor
         private static extern IntPtr GetProcAddress(IntPtr hModule, string strProcName);
 
         /// <summary>
+        /// Copies an engine image into a locked 24bpp bitmap, row by row. The engine's rows are
+        /// iImageSize / iHeight bytes long, with iBitCount / 8 bytes a pixel: one grey byte, or
+        /// B,G,R first. For example, an 8-bit image 10 pixels wide has rows of 10 or 12 bytes,
+        /// and each grey byte becomes three equal bytes.
+        /// </summary>
+        internal static void CopyTo24bppBitmap(tagBitmapInfo image, BitmapData target)
+        {
+            int sourceStride = image.iImageSize / image.iHeight;
+            int sourceBytes = image.iBitCount / 8;
+            byte[] source = new byte[sourceStride];
+            byte[] row = new byte[target.Stride];
+            for (int y = 0; y < image.iHeight; y++)
+            {
+                Marshal.Copy(image.pImageData + y * sourceStride, source, 0, sourceStride);
+                for (int x = 0; x < image.iWidth; x++)
+                {
+                    int from = x * sourceBytes;
+                    row[x * 3] = source[from];
+                    row[x * 3 + 1] = source[sourceBytes < 3 ? from : from + 1];
+                    row[x * 3 + 2] = source[sourceBytes < 3 ? from : from + 2];
+                }
+                Marshal.Copy(row, 0, target.Scan0 + y * target.Stride, target.Stride);
+            }
+        }
+
+        /// <summary>
         /// Stores the native instance handle that every later call passes to the engine. The DLL
         /// must already be loaded. A zero handle returned by the engine is stored as is.
         /// </summary>
@@ -483,9 +509,9 @@ namespace ObreLor
 
         /// <summary>
         /// Builds a native tagPanoramaResult in unmanaged memory from a managed PanoramaResult,
-        /// asks the engine to produce the full stitched image into completeImage, then wraps the
-        /// built result in a one-entry result array and passes it to the engine's free routine. The
-        /// return value is the engine's status code.
+        /// asks the engine to produce the full stitched image into completeImage, then frees the
+        /// built result with FreeHGlobal, the pair of the AllocHGlobal that made it. The return
+        /// value is the engine's status code.
         /// </summary>
         internal int GetCompleteResultImage(PanoramaResult pResult, ref IntPtr completeImage)
         {
@@ -511,9 +537,9 @@ namespace ObreLor
                     tmpBarcodeInfo[index].barcodeFormat_2 = (int)(pResult.barcodes[index].barcodeFormat_2);
                     tmpBarcodeInfo[index].barcodeFormatString_2 = Marshal.StringToHGlobalAnsi(pResult.barcodes[index].barcodeFormatString_2);
                     tmpBarcodeInfo[index].barcodeText = Marshal.StringToHGlobalAnsi(pResult.barcodes[index].barcodeText);
-                    // The length comes from the managed string, counted in characters, while the
-                    // data is written as ANSI bytes.
-                    tmpBarcodeInfo[index].barcodeBytesLength = pResult.barcodes[index].barcodeBytes.Length;
+                    // The length counts the ANSI bytes that StringToHGlobalAnsi writes, in the
+                    // code page that BarcodeInfo decodes them with.
+                    tmpBarcodeInfo[index].barcodeBytesLength = System.Text.Encoding.Default.GetByteCount(pResult.barcodes[index].barcodeBytes);
                     tmpBarcodeInfo[index].barcodeBytes = Marshal.StringToHGlobalAnsi(pResult.barcodes[index].barcodeBytes);
                     tmpBarcodeInfo[index].confidence = pResult.barcodes[index].confidence;
                     tmpBarcodeInfo[index].x1 = pResult.barcodes[index].x1;
@@ -610,18 +636,31 @@ namespace ObreLor
             // this point.
             int ret = getResultImg(resultPtr, ref completeImage);
 
-            // Wraps the single built result in the array shape that DPS_FreePanoramaResults takes,
-            // so the engine's free routine can be used on it.
-            tagPanoramaResultArray resultArray = new tagPanoramaResultArray();
-            resultArray.resultCount = 1;
-            IntPtr[] ptrArrayResult = new IntPtr[1] { resultPtr };
-            resultArray.PanoramaResults = Marshal.AllocHGlobal(Marshal.SizeOf(ptrArrayResult[0]));
-            Marshal.Copy(ptrArrayResult, 0, resultArray.PanoramaResults, 1);
-            int sizeResult = Marshal.SizeOf(resultArray);
-            IntPtr resultArrayPtr = Marshal.AllocHGlobal(sizeResult);
-            Marshal.StructureToPtr(resultArray, resultArrayPtr, true);
-            // After this call, resultPtr and the blocks it points to must not be used again.
-            FreePanoramaResults(ref resultArrayPtr);
+            // Every block of the built result was allocated here with AllocHGlobal, so each is
+            // freed here with FreeHGlobal and not through the engine's free routine.
+            for (int index = 0; index < inPanoramaResult.barcodeNumber; index++)
+            {
+                IntPtr barcodePtr = Marshal.ReadIntPtr(inPanoramaResult.barcodes, index * IntPtr.Size);
+                tagBarcodeInfo barcode = (tagBarcodeInfo)Marshal.PtrToStructure(barcodePtr, typeof(tagBarcodeInfo));
+                Marshal.FreeHGlobal(barcode.barcodeFormatString);
+                Marshal.FreeHGlobal(barcode.barcodeFormatString_2);
+                Marshal.FreeHGlobal(barcode.barcodeText);
+                Marshal.FreeHGlobal(barcode.barcodeBytes);
+                Marshal.FreeHGlobal(barcodePtr);
+            }
+            for (int index = 0; index < inPanoramaResult.imageNumber; index++)
+            {
+                IntPtr bitmapPtr = Marshal.ReadIntPtr(inPanoramaResult.resultImgs, index * IntPtr.Size);
+                IntPtr positionPtr = Marshal.ReadIntPtr(inPanoramaResult.positionInfoOfImgs, index * IntPtr.Size);
+                Marshal.FreeHGlobal(((tagBitmapInfo)Marshal.PtrToStructure(bitmapPtr, typeof(tagBitmapInfo))).pImageData);
+                Marshal.FreeHGlobal(((tagPositionInfo)Marshal.PtrToStructure(positionPtr, typeof(tagPositionInfo))).blockImgSavePath);
+                Marshal.FreeHGlobal(bitmapPtr);
+                Marshal.FreeHGlobal(positionPtr);
+            }
+            Marshal.FreeHGlobal(inPanoramaResult.barcodes);
+            Marshal.FreeHGlobal(inPanoramaResult.resultImgs);
+            Marshal.FreeHGlobal(inPanoramaResult.positionInfoOfImgs);
+            Marshal.FreeHGlobal(resultPtr);
             return ret;
         }
 
@@ -721,11 +760,12 @@ namespace ObreLor
                 return;
             }
             tagPanoramaResultArray pPanoramaResultArray = (tagPanoramaResultArray)Marshal.PtrToStructure(pResultArray, typeof(tagPanoramaResultArray));
-            // An empty array is treated as an error. The exception is thrown inside a native
-            // callback, before any user callback runs.
+            // An empty array holds nothing for the user callback, so it is only freed through the
+            // engine. No exception may leave here, as it would cross the native callback frames.
             if (pPanoramaResultArray.resultCount == 0)
             {
-                throw new Exception("Failed:PanoramaResultArray Count == 0");
+                FreePanoramaResults(ref pResultArray);
+                return;
             }
             PanoramaResult[] results = null;
             tagPanoramaResult[] tmpResult = new tagPanoramaResult[pPanoramaResultArray.resultCount];

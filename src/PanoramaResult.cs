@@ -74,10 +74,9 @@ namespace ObreLor
                         m_bitmaps[i] = new System.Drawing.Bitmap(bitmapinfo.iWidth, bitmapinfo.iHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                         Rectangle rect = new Rectangle(0, 0, bitmapinfo.iWidth, bitmapinfo.iHeight);
                         BitmapData bitmapData = m_bitmaps[i].LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-                        IntPtr ptr = bitmapData.Scan0;
-                        // As in GetCompleteResultImage, the pixels are copied raw into a 24bpp
-                        // bitmap. The native row layout must match the GDI+ stride.
-                        DMStitcher.CopyMemory(ptr, bitmapInfoInDll.pImageData, bitmapinfo.iImageSize);
+                        // As in GetCompleteResultImage, the pixels are converted row by row into a
+                        // 24bpp bitmap, whatever the native bit count and row length.
+                        DMStitcher.CopyTo24bppBitmap(bitmapInfoInDll, bitmapData);
                         m_bitmaps[i].UnlockBits(bitmapData);
                     }
 

@@ -389,15 +389,12 @@ namespace ObreLor
                 // is still freed.
                 if (bitmapinfo.iImageSize > 0)
                 {
-                    // The target is always 24bpp RGB, whatever iBitCount says.
+                    // The target is always 24bpp RGB. The pixels are converted from iBitCount
+                    // and the engine's row length, row by row, into GDI+'s 24bpp rows.
                     System.Drawing.Bitmap newbit = new System.Drawing.Bitmap(bitmapinfo.iWidth, bitmapinfo.iHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     Rectangle rect = new Rectangle(0, 0, bitmapinfo.iWidth, bitmapinfo.iHeight);
                     BitmapData bitmapData = newbit.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-                    IntPtr ptr = bitmapData.Scan0;
-                    // Exactly iImageSize bytes are copied into the locked bitmap, so the native
-                    // data must match GDI+'s 24bpp row stride. For example, a 100-pixel row takes
-                    // 300 bytes, padded to 300, since it is already a multiple of 4.
-                    DMStitcher.CopyMemory(ptr, bitmapInfoInDll.pImageData, bitmapinfo.iImageSize);
+                    DMStitcher.CopyTo24bppBitmap(bitmapInfoInDll, bitmapData);
                     // UnlockBits commits the copied pixels. The Bitmap must not be used while it
                     // is still locked.
                     newbit.UnlockBits(bitmapData);

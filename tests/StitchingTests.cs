@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using ObreLor;
 using Xunit;
 
@@ -113,6 +115,17 @@ namespace ObreLor.Tests
             PanoramaResult result = Assert.Single(Assert.Single(calls));
             Assert.Equal(2, result.stitchedImageNum);
             TestImages.AssertSamePixels(TestImages.Crop(m_picture, 0, 260), stitcher.GetCompleteResultImage(result));
+
+            // An empty result array, as the engine would hand it to the callback, is freed through
+            // the engine and throws nothing. Under Mono AllocHGlobal is the engine's malloc.
+            object engine = typeof(PanoramaStitcher).GetField("mStitcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(stitcher);
+            IntPtr empty = Marshal.AllocHGlobal(4 + IntPtr.Size);
+            Marshal.WriteInt32(empty, 0);
+            Marshal.WriteIntPtr(empty, 4, IntPtr.Zero);
+            object[] arguments = new object[] { empty, (IntPtr)7 };
+            engine.GetType().GetMethod("Resultcb", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(engine, arguments);
+            Assert.Equal(IntPtr.Zero, arguments[0]);
+            Assert.Single(calls);
             stitcher.Release();
         }
 
