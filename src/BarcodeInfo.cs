@@ -22,25 +22,23 @@ namespace ObreLor
             // empty string.
             byte[] array = new byte[tagBI.barcodeBytesLength];
             Marshal.Copy(tagBI.barcodeBytes, array, 0, tagBI.barcodeBytesLength);
-            // The bytes are decoded with the system default code page, not UTF-8, despite the
-            // variable name. Non-ASCII data may therefore decode differently on different
-            // machines.
-            string codeOfUTF8 = System.Text.Encoding.Default.GetString(array);
-            m_barcodeBytes = codeOfUTF8; 
+            // The bytes are decoded with the system default code page, not UTF-8. Non-ASCII
+            // data may therefore decode differently on different machines.
+            m_barcodeBytes = Encoding.Default.GetString(array);
 
             m_barcodeFormat = (EnumBarcodeFormat)tagBI.barcodeFormat;
             m_barcodeFormatString = Marshal.PtrToStringAnsi(tagBI.barcodeFormatString);
             m_barcodeFormat_2 = (EnumBarcodeFormat_2)tagBI.barcodeFormat_2;
             m_barcodeFormatString_2 = Marshal.PtrToStringAnsi(tagBI.barcodeFormatString_2);
-            m_confidence = (int)tagBI.confidence;
-            m_x1 = (int)tagBI.x1;
-            m_y1 = (int)tagBI.y1;
-            m_x2 = (int)tagBI.x2;
-            m_y2 = (int)tagBI.y2;
-            m_x3 = (int)tagBI.x3;
-            m_y3 = (int)tagBI.y3;
-            m_x4 = (int)tagBI.x4;
-            m_y4 = (int)tagBI.y4;
+            m_confidence = tagBI.confidence;
+            m_x1 = tagBI.x1;
+            m_y1 = tagBI.y1;
+            m_x2 = tagBI.x2;
+            m_y2 = tagBI.y2;
+            m_x3 = tagBI.x3;
+            m_y3 = tagBI.y3;
+            m_x4 = tagBI.x4;
+            m_y4 = tagBI.y4;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace ObreLor
         /// Treats any pointer size other than 4 bytes as 64-bit, evaluated once per process at type
         /// initialization.
         /// </summary>
-        public readonly static bool IsX64 = IntPtr.Size == 4 ? false : true;
+        public readonly static bool IsX64 = IntPtr.Size != 4;
 
 
         public const string AssemblyTitle = "ObreLor (.NET Framework 2)";
