@@ -66,7 +66,7 @@ namespace ObreLor
         private delegate void DPS_WaitForFinish(IntPtr hSitcher);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate int DPS_InitPanoramaSettingsWithString(IntPtr hSitcher, string jsonSetting, IntPtr error, int iMsgLen);
+        private delegate int DPS_InitRuntimeSettingsWithString(IntPtr hSitcher, string jsonSetting, IntPtr error, int iMsgLen);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate int DPS_SetBlockImgSavePath(IntPtr hSitcher, string path);
@@ -113,7 +113,7 @@ namespace ObreLor
             /// Managed-array version of tagBitmapInfo. Unlike tagBitmapInfo, the palette and pixel
             /// fields here are byte arrays rather than pointers.
             /// </summary>
-            public byte[] pPpalette;    /* palette */
+            public byte[] pPalette;     /* palette */
             public int iImageSize;      /* size, in bytes, of the image pointed to by the lpData member */
             public byte[] pImageData;   /* bitmap bits */
         }
@@ -125,7 +125,7 @@ namespace ObreLor
             public int iHeight;         /* height, in pixels, of the image */
             public int iBitCount;       /* number of bits per pixel */
             public int iClrUsed;        /* Number of color indexes in the color table that are actually used by the bitmap */
-            public IntPtr pPpalette;    /* palette */
+            public IntPtr pPalette;     /* palette */
             public int iImageSize;      /* size, in bytes, of the image pointed to by the lpData member */
             public IntPtr pImageData;   /* bitmap bits */
         }
@@ -215,7 +215,7 @@ namespace ObreLor
         private IntPtr m_openmpModule = IntPtr.Zero;
 
         [DllImport("kernel32.dll")]
-        internal static extern void CopyMemory(IntPtr destion, IntPtr source, int length);
+        internal static extern void CopyMemory(IntPtr destination, IntPtr source, int length);
 
         [DllImport("kernel32.dll")]
         private static extern IntPtr LoadLibrary(string strDllName);
@@ -587,7 +587,7 @@ namespace ObreLor
                         // Any pixel format other than 24bpp RGB is reported as 8 bits per pixel.
                         tmpBitmapInfo[index].iBitCount = pResult.bitmaps[index].PixelFormat == PixelFormat.Format24bppRgb ? 24 : 8;
                         tmpBitmapInfo[index].iClrUsed = 0;
-                        tmpBitmapInfo[index].pPpalette = IntPtr.Zero;
+                        tmpBitmapInfo[index].pPalette = IntPtr.Zero;
                         Rectangle rect = new Rectangle(0, 0, pResult.bitmaps[index].Width, pResult.bitmaps[index].Height);
                         BitmapData bmpData = pResult.bitmaps[index].LockBits(rect, ImageLockMode.ReadWrite, pResult.bitmaps[index].PixelFormat);
                         // Size covers the whole locked buffer including row padding. For example,
@@ -604,20 +604,20 @@ namespace ObreLor
                 // Bitmap info and position info are each passed as arrays of per-image pointers,
                 // in the same index order.
                 IntPtr[] ptrArrayBmp = new IntPtr[pResult.imageNumber];
-                IntPtr[] ptrArrayPId = new IntPtr[pResult.imageNumber];
+                IntPtr[] ptrArrayPosition = new IntPtr[pResult.imageNumber];
                 int sizeBmp = Marshal.SizeOf(tmpBitmapInfo[0]);
                 int sizePositionInfo = Marshal.SizeOf(tmpPositionInfo[0]);
                 for (int index = 0; index < pResult.imageNumber; index++)
                 {
                     ptrArrayBmp[index] = Marshal.AllocHGlobal(sizeBmp);
-                    ptrArrayPId[index] = Marshal.AllocHGlobal(sizePositionInfo);
+                    ptrArrayPosition[index] = Marshal.AllocHGlobal(sizePositionInfo);
                     Marshal.StructureToPtr(tmpBitmapInfo[index], ptrArrayBmp[index], true);
-                    Marshal.StructureToPtr(tmpPositionInfo[index], ptrArrayPId[index], true);
+                    Marshal.StructureToPtr(tmpPositionInfo[index], ptrArrayPosition[index], true);
                 }
                 inPanoramaResult.resultImgs = Marshal.AllocHGlobal(Marshal.SizeOf(ptrArrayBmp[0]) * pResult.imageNumber);
-                inPanoramaResult.positionInfoOfImgs = Marshal.AllocHGlobal(Marshal.SizeOf(ptrArrayPId[0]) * pResult.imageNumber);
+                inPanoramaResult.positionInfoOfImgs = Marshal.AllocHGlobal(Marshal.SizeOf(ptrArrayPosition[0]) * pResult.imageNumber);
                 Marshal.Copy(ptrArrayBmp, 0, inPanoramaResult.resultImgs, pResult.imageNumber);
-                Marshal.Copy(ptrArrayPId, 0, inPanoramaResult.positionInfoOfImgs, pResult.imageNumber);
+                Marshal.Copy(ptrArrayPosition, 0, inPanoramaResult.positionInfoOfImgs, pResult.imageNumber);
             }
             inPanoramaResult.leftBorder = pResult.leftBorder;
             inPanoramaResult.rightBorder = pResult.rightBorder;
@@ -714,9 +714,9 @@ namespace ObreLor
 
         /// <summary>
         /// pMsg must point to a buffer of at least len bytes that the engine can write its error
-        /// text into. The export is named DPS_InitRuntimeSettingsWithString.
+        /// text into.
         /// </summary>
-        internal int InitPanoramaSettingsWithString(string jsonSetting, IntPtr pMsg, int len)
+        internal int InitRuntimeSettingsWithString(string jsonSetting, IntPtr pMsg, int len)
         {
             if (m_panoramaModule == IntPtr.Zero)
             {
@@ -727,7 +727,7 @@ namespace ObreLor
             {
                 throw new Exception("Failed to get address of DPS_InitRuntimeSettingsWithString");
             }
-            DPS_InitPanoramaSettingsWithString initRuntimeSettingsWithString = (DPS_InitPanoramaSettingsWithString)Marshal.GetDelegateForFunctionPointer(intPtr, typeof(DPS_InitPanoramaSettingsWithString));
+            DPS_InitRuntimeSettingsWithString initRuntimeSettingsWithString = (DPS_InitRuntimeSettingsWithString)Marshal.GetDelegateForFunctionPointer(intPtr, typeof(DPS_InitRuntimeSettingsWithString));
             return initRuntimeSettingsWithString(mStitcherInstance, jsonSetting, pMsg, len);
         }
 
@@ -782,12 +782,12 @@ namespace ObreLor
                     results[index] = new PanoramaResult(tmpResult[index]);
                 }
             }
-            IntPtr intPtr1 = GetProcAddress(m_panoramaModule, "DPS_FreePanoramaResults");
-            if (intPtr1 == IntPtr.Zero)
+            IntPtr intPtr = GetProcAddress(m_panoramaModule, "DPS_FreePanoramaResults");
+            if (intPtr == IntPtr.Zero)
             {
                 throw new Exception("Failed to get address of DPS_FreePanoramaResults.");
             }
-            DPS_FreePanoramaResults freePanoramaResults = (DPS_FreePanoramaResults)Marshal.GetDelegateForFunctionPointer(intPtr1, typeof(DPS_FreePanoramaResults));
+            DPS_FreePanoramaResults freePanoramaResults = (DPS_FreePanoramaResults)Marshal.GetDelegateForFunctionPointer(intPtr, typeof(DPS_FreePanoramaResults));
             // Frees through the engine, because the engine allocated the array. The native
             // pointers must not be used after this call.
             freePanoramaResults(ref pResultArray);
@@ -865,12 +865,12 @@ namespace ObreLor
             }
             DPS_GetRunningState getRunningState = (DPS_GetRunningState)Marshal.GetDelegateForFunctionPointer(intPtr, typeof(DPS_GetRunningState));
             int size = Marshal.SizeOf(state);
-            IntPtr pNote = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(state, pNote, true);
-            int ret = getRunningState(mStitcherInstance, pNote);
+            IntPtr pState = Marshal.AllocHGlobal(size);
+            Marshal.StructureToPtr(state, pState, true);
+            int ret = getRunningState(mStitcherInstance, pState);
             // The read-back must happen before FreeHGlobal on the next line.
-            state = (RunningState)Marshal.PtrToStructure(pNote, typeof(RunningState));
-            Marshal.FreeHGlobal(pNote);
+            state = (RunningState)Marshal.PtrToStructure(pState, typeof(RunningState));
+            Marshal.FreeHGlobal(pState);
             return ret;
         }
 
@@ -892,7 +892,7 @@ namespace ObreLor
 
         /// <summary>
         /// error and iMsgLen describe a caller-owned buffer for the engine's error text, in the
-        /// same way as for InitPanoramaSettingsWithString.
+        /// same way as for InitRuntimeSettingsWithString.
         /// </summary>
         internal int UpdateRuntimeSettings(ref DPS_RuntimeSettings pSetting, IntPtr error, int iMsgLen)
         {

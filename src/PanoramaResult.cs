@@ -59,7 +59,7 @@ namespace ObreLor
                 for (int i = 0; i < tagPR.imageNumber; i++)
                 {
                     DMStitcher.tagBitmapInfo bitmapInfoInDll = (DMStitcher.tagBitmapInfo)Marshal.PtrToStructure(pResultImgs[i], typeof(DMStitcher.tagBitmapInfo));
-                    DMStitcher.tagPositionInfo PositionInfoInDll = (DMStitcher.tagPositionInfo)Marshal.PtrToStructure(pPositionInfos[i], typeof(DMStitcher.tagPositionInfo));
+                    DMStitcher.tagPositionInfo positionInfoInDll = (DMStitcher.tagPositionInfo)Marshal.PtrToStructure(pPositionInfos[i], typeof(DMStitcher.tagPositionInfo));
 
                     DMStitcher.DMBitmap bitmapinfo = new DMStitcher.DMBitmap();
                     bitmapinfo.iHeight = bitmapInfoInDll.iHeight;
@@ -80,7 +80,7 @@ namespace ObreLor
                         m_bitmaps[i].UnlockBits(bitmapData);
                     }
 
-                    m_positionsInfo[i] = new PositionInfo(PositionInfoInDll);
+                    m_positionsInfo[i] = new PositionInfo(positionInfoInDll);
               
                 }
             }

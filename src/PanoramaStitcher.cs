@@ -451,7 +451,7 @@ namespace ObreLor
             int size = 512;
             IntPtr pErrorMessage = Marshal.AllocHGlobal(size);
 
-            int error = mStitcher.InitPanoramaSettingsWithString(jsonSetting, pErrorMessage, size);
+            int error = mStitcher.InitRuntimeSettingsWithString(jsonSetting, pErrorMessage, size);
             // The message is read before FreeHGlobal. It is returned whether the call succeeded or
             // failed.
             string errMsg = Marshal.PtrToStringAnsi(pErrorMessage);
