@@ -593,9 +593,8 @@ namespace ObreLor
                         // Size covers the whole locked buffer including row padding. For example,
                         // 100 rows with a 300-byte stride give 30000 bytes.
                         tmpBitmapInfo[index].iImageSize = bmpData.Height * bmpData.Stride;
-                        IntPtr pointer = bmpData.Scan0;
                         tmpBitmapInfo[index].pImageData = Marshal.AllocHGlobal(tmpBitmapInfo[index].iImageSize);
-                        CopyMemory(tmpBitmapInfo[index].pImageData, pointer, tmpBitmapInfo[index].iImageSize);
+                        CopyMemory(tmpBitmapInfo[index].pImageData, bmpData.Scan0, tmpBitmapInfo[index].iImageSize);
                         // The pixels have already been copied into unmanaged memory, so the bitmap
                         // can be unlocked before the engine call.
                         pResult.bitmaps[index].UnlockBits(bmpData);

@@ -211,9 +211,7 @@ namespace ObreLor
          */
         internal static void ThrowException(EnumErrorCode ec, string msg)
         {
-            PanoramaException panoramaExp = new PanoramaException(ec, msg);
-            throw panoramaExp;
-            
+            throw new PanoramaException(ec, msg);
         }
 
         /*

@@ -309,8 +309,7 @@ namespace ObreLor
                             // PanoramaResult copies the barcodes, positions and pixel data into
                             // managed objects. That copy must finish before FreePanoramaResults
                             // releases the native memory.
-                            PanoramaResult tagResult = new PanoramaResult(PanoramaResults[i]);
-                            resultArray[i] = tagResult;
+                            resultArray[i] = new PanoramaResult(PanoramaResults[i]);
                         }
                     }
                 }
@@ -373,8 +372,7 @@ namespace ObreLor
             if (pBitmapInfo != IntPtr.Zero)
             {
                 //get struct array from pointer
-                DMStitcher.tagBitmapInfo bitmapInfoInDll;
-                bitmapInfoInDll = (DMStitcher.tagBitmapInfo)Marshal.PtrToStructure(pBitmapInfo, typeof(DMStitcher.tagBitmapInfo));
+                DMStitcher.tagBitmapInfo bitmapInfoInDll = (DMStitcher.tagBitmapInfo)Marshal.PtrToStructure(pBitmapInfo, typeof(DMStitcher.tagBitmapInfo));
 
                 // Only the size fields are copied into DMBitmap. The pixels are read straight from
                 // pImageData.
@@ -391,14 +389,13 @@ namespace ObreLor
                 {
                     // The target is always 24bpp RGB. The pixels are converted from iBitCount
                     // and the engine's row length, row by row, into GDI+'s 24bpp rows.
-                    System.Drawing.Bitmap newbit = new System.Drawing.Bitmap(bitmapinfo.iWidth, bitmapinfo.iHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                    bitmap = new System.Drawing.Bitmap(bitmapinfo.iWidth, bitmapinfo.iHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     Rectangle rect = new Rectangle(0, 0, bitmapinfo.iWidth, bitmapinfo.iHeight);
-                    BitmapData bitmapData = newbit.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                    BitmapData bitmapData = bitmap.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
                     DMStitcher.CopyTo24bppBitmap(bitmapInfoInDll, bitmapData);
                     // UnlockBits commits the copied pixels. The Bitmap must not be used while it
                     // is still locked.
-                    newbit.UnlockBits(bitmapData);
-                    bitmap = newbit;
+                    bitmap.UnlockBits(bitmapData);
                 }
                 else
                 {
@@ -454,10 +451,9 @@ namespace ObreLor
             int error = mStitcher.InitRuntimeSettingsWithString(jsonSetting, pErrorMessage, size);
             // The message is read before FreeHGlobal. It is returned whether the call succeeded or
             // failed.
-            string errMsg = Marshal.PtrToStringAnsi(pErrorMessage);
+            errorMessage = Marshal.PtrToStringAnsi(pErrorMessage);
             Marshal.FreeHGlobal(pErrorMessage);
 
-            errorMessage = errMsg;
             return (EnumErrorCode)error;
         }
         /////////////////////////////////////////////////////////////////////////
@@ -556,10 +552,9 @@ namespace ObreLor
             // caller never sees any native changes to it.
             int error = mStitcher.UpdateRuntimeSettings(ref pSetting, pErrorMessage, size);
 
-            string errMsg = Marshal.PtrToStringAnsi(pErrorMessage);
+            errorMsg = Marshal.PtrToStringAnsi(pErrorMessage);
             Marshal.FreeHGlobal(pErrorMessage);
 
-            errorMsg = errMsg;
             return (EnumErrorCode)error;
         }
         /////////////////////////////////////////////////////////////////////////
